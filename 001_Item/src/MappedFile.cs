@@ -41,8 +41,8 @@ namespace Item
         }
 
         /// <summary>
-        /// Position is never advanced here, so repeated reads return the same record until the
-        /// caller moves it.
+        /// Position is advanced past the record on success, so repeated reads return consecutive
+        /// records.
         /// </summary>
         public int Read<T>(out T dat)
             where T : struct
@@ -64,6 +64,7 @@ namespace Item
                 Marshal.Copy(buff, 0, p, size);
 
                 dat = (T)Marshal.PtrToStructure(p, typeof(T));
+                this.Position += size;
                 // Returns 1 on success and 0 on failure; the error goes to the console only.
                 return 1;
             }
@@ -83,18 +84,12 @@ namespace Item
             return 0;
         }
 
-        /// <summary>
-        /// Unlike Write, count is not limited by the array length, so a count past dat.Length
-        /// throws instead of stopping.
-        /// </summary>
         public int Read<T>(T[] dat, int count)
             where T : struct
         {
             int loop = 0;
-            for (; loop < count; ++loop)
+            for (; loop < count && loop < dat.Length; ++loop)
             {
-                // Because Read leaves Position alone, every element gets the record at the same
-                // offset.
                 if (this.Read(out dat[loop]) == 0)
                 {
                     break;
@@ -105,7 +100,8 @@ namespace Item
         }
 
         /// <summary>
-        /// Position is not advanced, so successive writes overwrite the same bytes.
+        /// Position is advanced past the record on success, so successive writes fill consecutive
+        /// records.
         /// </summary>
         public int Write<T>(T dat)
             where T : struct
@@ -128,6 +124,7 @@ namespace Item
                     view.WriteArray(this.Position, buff, 0, size);
                 }
 
+                this.Position += size;
                 return 1;
             }
             catch (Exception e)

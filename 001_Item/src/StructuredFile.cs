@@ -77,9 +77,7 @@ namespace Item
                 size = this.stream.Read(data, 0, size);
                 if (size > 0)
                 {
-                    // Only the bytes read are copied; the rest of the unmanaged block keeps
-                    // whatever it held before.
-                    Marshal.Copy(data, 0, p, size);
+                    Marshal.Copy(data, 0, p, data.Length);
                     buff = (T)Marshal.PtrToStructure(p, typeof(T));
                     return size;
                 }

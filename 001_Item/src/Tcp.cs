@@ -205,8 +205,8 @@ namespace Item
 
         /// <summary>
         /// Expects a header of the form "A,B,N," followed by N bytes and one terminator; for
-        /// "X,Y,10," the header is 6 bytes and the total is 6+10+1=17. Returns -1 until that many
-        /// bytes have arrived.
+        /// "X,Y,10," the header is 7 bytes and the total is 7+10+1=18, so the terminator's index 17
+        /// is returned. Returns -1 until that many bytes have arrived.
         /// </summary>
         private int GetBinaryLength(byte[] buff, int length)
         {
@@ -219,7 +219,7 @@ namespace Item
             var totalLen = headerLen + size + 1;
             if (length >= totalLen)
             {
-                result = totalLen;
+                result = totalLen - 1;
             }
 
             return result;
