@@ -59,6 +59,10 @@ namespace Tests
             Assert.Equal("recv EXPORTXX ACK\r", this.Next());
             this.Reply("EXPORTXX 1,2,XX," + new string('b', 30) + "\r");
             Assert.Equal("error", this.Next());
+            this.Reply("EXPORTXX 1," + new string('b', 30) + "\r");
+            Assert.Equal("error", this.Next());
+            this.Reply(new string('a', 2048));
+            Assert.Equal("error", this.Next());
             this.Reply("STATUS TWO\r");
             Assert.Equal("recv STATUS TWO\r", this.Next());
 
@@ -75,6 +79,25 @@ namespace Tests
             string packet = "EXPORTXX 1,2,30," + new string('b', 30) + "\r";
             this.Reply(packet + "STATUS TWO\r");
             Assert.Equal("recv " + packet, this.Next());
+            Assert.Equal("recv STATUS TWO\r", this.Next());
+            this.tcp.Disconnect();
+        }
+
+        [Fact]
+        public void TcpDisconnectsWhenThePeerClosesAndReconnectsClean()
+        {
+            int port = this.Open();
+            this.Next();
+            this.Reply("PART IAL");
+            Thread.Sleep(200);
+            this.peer.Close();
+            Assert.Equal("disconnect 127.0.0.1:" + port, this.Next());
+
+            this.Open();
+            this.Next();
+            this.Reply("STATUS ONE\r");
+            Assert.Equal("recv STATUS ONE\r", this.Next());
+            this.Reply("STATUS TWO\r");
             Assert.Equal("recv STATUS TWO\r", this.Next());
             this.tcp.Disconnect();
         }
@@ -116,12 +139,25 @@ namespace Tests
             using (var udp = new Udp(new byte[] { 239, 1, 2, 3 }, port))
             using (var sender = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {
-                udp.Notify += (d, l) => this.events.Add("notify " + Encoding.UTF8.GetString(d, 0, l));
+                udp.Notify += (d, l) =>
+                {
+                    this.events.Add("notify " + Encoding.UTF8.GetString(d, 0, l));
+                    if (l == 2)
+                    {
+                        throw new InvalidOperationException("handler failed");
+                    }
+                };
                 udp.NotifyError += (m, s) => this.events.Add(m);
                 sender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-                sender.Send(new byte[] { 0x41, 0x42 }, 2, new IPEndPoint(IPAddress.Parse("239.1.2.3"), port));
-                Assert.Equal("[127.0.0.1." + ((IPEndPoint)sender.Client.LocalEndPoint).Port + "]", this.Next());
+                var group = new IPEndPoint(IPAddress.Parse("239.1.2.3"), port);
+                string from = "[127.0.0.1." + ((IPEndPoint)sender.Client.LocalEndPoint).Port + "]";
+                sender.Send(new byte[] { 0x41, 0x42 }, 2, group);
+                Assert.Equal(from, this.Next());
                 Assert.Equal("notify AB", this.Next());
+                Assert.Equal("handler failed", this.Next());
+                sender.Send(new byte[] { 0x43 }, 1, group);
+                Assert.Equal(from, this.Next());
+                Assert.Equal("notify C", this.Next());
             }
         }
 

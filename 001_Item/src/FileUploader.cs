@@ -9,7 +9,7 @@ namespace Item
 
         public FileUploader(string filename)
         {
-            this.stream = new FileStream(filename, FileMode.Open);
+            this.stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             this.PacketSize = 0x400;
             this.Offset = 0L;
         }

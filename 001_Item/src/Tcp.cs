@@ -90,6 +90,8 @@ namespace Item
                     // not the BeginRead loop.
                     this.client.ReceiveTimeout = 100;
                     this.client.SendTimeout = 100;
+                    // Bytes left over from an earlier connection are not carried into this one.
+                    this.totallength = 0;
                     this.client.GetStream().BeginRead(this.buff, 0, this.buff.Length, new AsyncCallback(this.ReadCallback), this.client);
                     // The keep-alive check starts only once reading has begun, and runs every 500
                     // ms.
@@ -118,6 +120,13 @@ namespace Item
                     catch (Exception e)
                     {
                         this.notifyError(e.Message, e.StackTrace);
+                        // A reset socket can refuse its endpoint before Close; it is closed all
+                        // the same, so a later Connect can open a new one.
+                        if (this.client != null)
+                        {
+                            this.client.Close();
+                            this.client = null;
+                        }
                     }
                 }
             }
@@ -233,9 +242,17 @@ namespace Item
             try
             {
                 NetworkStream ns = tc.GetStream();
+                var read = ns.EndRead(ar);
+                if (read == 0)
+                {
+                    // 相手が接続を閉じたので、受信を止めて切断する
+                    this.Disconnect();
+                    return;
+                }
+
                 // Bytes already held from earlier reads are added to the new count, so remain
                 // covers the whole unparsed buffer.
-                var remain = ns.EndRead(ar) + this.totallength;
+                var remain = read + this.totallength;
 
                 while (remain > 0)
                 {
@@ -246,7 +263,7 @@ namespace Item
                         StringBuilder sb = new StringBuilder();
 
                         // 先ずは空白文字を探す
-                        var index = Array.FindIndex(this.buff, c => c == 0x20);
+                        var index = Array.FindIndex(this.buff, 0, remain, c => c == 0x20);
 
                         // バッファ内で空白文字座位置が見つかった?
                         if (index > 0)
@@ -276,9 +293,9 @@ namespace Item
                                     {
                                         position = this.GetBinaryLength(this.buff, remain);
                                     }
-                                    catch (FormatException fmt)
+                                    catch (Exception e)
                                     {
-                                        this.notifyError(fmt.Message, fmt.StackTrace);
+                                        this.notifyError(e.Message, e.StackTrace);
                                         position = -1;
                                         // A header that cannot be parsed throws away everything
                                         // buffered, so the stream starts over from the next read.
@@ -293,7 +310,7 @@ namespace Item
                         }
                     }
 
-                    if (position == -1)
+                    if (position < 0)
                     {
                         // No complete message yet; the bytes are kept and the next read appends to
                         // them.
@@ -318,6 +335,14 @@ namespace Item
                             remain = 0;
                         }
                     }
+                }
+
+                if (remain == this.buff.Length)
+                {
+                    // A full buffer that holds no complete message is thrown away, so the next
+                    // read has room.
+                    this.notifyError("receive buffer full", string.Empty);
+                    remain = 0;
                 }
 
                 // バッファに残った文字数数をTCPData読込数にセット

@@ -93,6 +93,14 @@ namespace Item
             catch (Exception e)
             {
                 this.notifyError(e.Message, e.StackTrace);
+                try
+                {
+                    // エラーの後も受信を続ける
+                    udp.BeginReceive(new AsyncCallback(this.UdpReadCallback), udp);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
             }
         }
     }
