@@ -108,7 +108,7 @@ namespace Item
                 {
                     // The timer is stopped first so CheckAlive cannot fire again while the client
                     // is being torn down.
-                    this.timer.Change(-1, -1);
+                    this.timer.Change(Timeout.Infinite, Timeout.Infinite);
 
                     try
                     {
