@@ -24,13 +24,13 @@ namespace Item
 
         private bool disposed = false;
 
-        public delegate void ConnectEvent(IPAddress a, int p);
+        public delegate void ConnectEvent(IPAddress address, int port);
         private event ConnectEvent notifyConnect = (a, p) => { };
         private event ConnectEvent notifyDisconnect = (a, p) => { };
-        public delegate void RecvEvent(byte[] d, int l);
+        public delegate void RecvEvent(byte[] data, int length);
         private event RecvEvent notifyRecving = (d, l) => { };
-        public delegate void ErrorEvent(string m, string s);
-        private event ErrorEvent notifySending = (d, l) => { };
+        public delegate void ErrorEvent(string message, string stackTrace);
+        private event ErrorEvent notifySending = (m, s) => { };
         private event ErrorEvent notifyError = (m, s) => { };
 
         private Timer timer;

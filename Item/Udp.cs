@@ -7,9 +7,9 @@ namespace Item
     /// <summary>UDP受信クラス</summary>
     public class Udp : IDisposable
     {
-        public delegate void RecvEvent(byte[] d, int l);
+        public delegate void RecvEvent(byte[] data, int length);
         private event RecvEvent notify = (d, l) => { };
-        public delegate void ErrorEvent(string m, string s);
+        public delegate void ErrorEvent(string message, string stackTrace);
         private event ErrorEvent notifyError = (m, s) => { };
 
         /// <summary>UDP通信クラス</summary>
